@@ -65,11 +65,12 @@ namespace desktoptocc
             {
                 // Screenshot
                 Bitmap screenshot = Grab(monX, monY, monW, monH);
+                Bitmap capture = screenshot;
 
                 if (imgWidth > 0 && imgHeight > 0)
                 {
-                    // The resize allocates a second bitmap every frame, and neither bitmap is
-                    // disposed.
+                    // The resize allocates a second bitmap every frame; both are disposed once
+                    // the frame is written.
                     screenshot = ResizeBitmap(screenshot, new Size(imgWidth, imgHeight));
                 }
 
@@ -99,12 +100,13 @@ namespace desktoptocc
                 }
                 
                 File.WriteAllText(path, newcontent);
+                screenshot.Dispose();
+                capture.Dispose();
                 if (sleepMs > 0) System.Threading.Thread.Sleep(sleepMs);
 
                 tickCount++;
 
-                // Every 21 frames a forced collection runs to reclaim the undisposed bitmaps and
-                // graphics objects.
+                // Every 21 frames a forced collection runs.
                 if (tickCount > 20)
                 {
                     tickCount = 0;
@@ -116,8 +118,10 @@ namespace desktoptocc
         internal static Bitmap Grab(int x, int y, int w, int h)
         {
             Bitmap bitmap = new Bitmap(w, h);
-            Graphics graphics = Graphics.FromImage(bitmap);
-            graphics.CopyFromScreen(x, y, 0, 0, bitmap.Size);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.CopyFromScreen(x, y, 0, 0, bitmap.Size);
+            }
             return bitmap;
         }
 
